@@ -33,8 +33,11 @@ namespace LANTorrent
             XmlConfigurator.Configure();
             Log = LogManager.GetLogger(typeof(App));
             //Splash Screen
+            // Closing the splash, the only window then, must not end the application; the main
+            // window, which sets MainWnd, ends it when it closes.
+            app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             ShowSplashScreen();
-            MainWnd = app.Windows[0];
+            app.ShutdownMode = ShutdownMode.OnMainWindowClose;
             app.Run();
         }
         private static void ShowSplashScreen()

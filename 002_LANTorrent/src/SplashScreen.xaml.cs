@@ -21,6 +21,7 @@ namespace LANTorrent
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            StartTimer();
         }
 
         /// <summary>
