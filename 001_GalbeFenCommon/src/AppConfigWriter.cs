@@ -76,12 +76,11 @@ namespace GalbeFen.Common
         /// <returns></returns>
         public static int GetIntSetting(string key) {
             string appSetting = ConfigurationManager.AppSettings.Get(key);
-            // A missing or empty value returns -1. A value that fails to parse returns 0, not -1,
-            // because TryParse sets its out argument to 0 on failure.
+            // A missing or empty value, or one that fails to parse, returns -1.
             int returnVal = -1;
 
-            if (!string.IsNullOrEmpty(appSetting)) {
-                int.TryParse(appSetting, out returnVal);
+            if (!string.IsNullOrEmpty(appSetting) && !int.TryParse(appSetting, out returnVal)) {
+                returnVal = -1;
             }
 
             return returnVal;

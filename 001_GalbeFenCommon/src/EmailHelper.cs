@@ -69,7 +69,8 @@ namespace GalbeFen.Common
                 string userState = "Error";
                 System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(m_mailHost, m_port);
                 // Authenticates to the mail host with the current Windows account.
-                client.UseDefaultCredentials = true;
+                // The same as UseDefaultCredentials = true, whose setter Mono does not implement.
+                client.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                 client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
                 // SendAsync returns before the message is sent, so delivery failures never reach
                 // this catch. The Dispose below runs while that send may still be in progress.

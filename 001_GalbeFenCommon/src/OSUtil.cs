@@ -246,9 +246,8 @@ namespace GalbeFen.Common
                 string macAddress = string.Empty;
                 NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
                 for (int i = 0; i < nics.Length; i++) {
-                    // LoopbackInterfaceIndex is an OS interface index, not a position in this
-                    // array, so comparing it with i does not reliably skip loopback.
-                    if (i != NetworkInterface.LoopbackInterfaceIndex) {
+                    // The first interface that is not the loopback one.
+                    if (nics[i].NetworkInterfaceType != NetworkInterfaceType.Loopback) {
                         NetworkInterface ni = nics[i];
                         macAddress = ni.GetPhysicalAddress().ToString();
                         break;

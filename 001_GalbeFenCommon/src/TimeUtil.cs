@@ -45,9 +45,8 @@ namespace GalbeFen.Common
                 if (ts.Minutes > 1 && !abbreviated)
                     str += "s";
             }
-            // TotalSeconds includes milliseconds, so 500 ms gives "0 sec" here and the
-            // milliseconds branch below is skipped.
-            if (ts.TotalSeconds > 0) {
+            // A span under a second is left to the milliseconds branch below.
+            if (ts.TotalSeconds >= 1) {
                 if (!string.IsNullOrWhiteSpace(str)) {
                     str += " ";
                 }
@@ -55,7 +54,7 @@ namespace GalbeFen.Common
                 if (ts.Seconds > 1 && !abbreviated)
                     str += "s";
             }
-            // Reached only for zero or negative spans.
+            // Reached for spans under a second, zero and negative ones included.
             if (ts.Seconds == 0 && string.IsNullOrEmpty(str)) {
                 if (ts.Milliseconds > 0) {
                     str = string.Format("{0}{1}", ts.Milliseconds, "ms");
