@@ -47,8 +47,8 @@ namespace LANTorrent.Helpers
                     bfListSorted = bfList.OrderBy(o => o.DateCreated).ToList();
                 }
                 {
-                    int i = bfList.Count;
-                    foreach (var bf in bfList)
+                    int i = bfListSorted.Count;
+                    foreach (var bf in bfListSorted)
                     {
                         bf.RowId = i;
                         i--;
