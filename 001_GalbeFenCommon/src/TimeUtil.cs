@@ -54,7 +54,7 @@ namespace GalbeFen.Common
                 if (ts.Seconds > 1 && !abbreviated)
                     str += "s";
             }
-            // Reached for spans under a second, zero and negative ones included.
+            // Reached for spans under a second.
             if (ts.Seconds == 0 && string.IsNullOrEmpty(str)) {
                 if (ts.Milliseconds > 0) {
                     str = string.Format("{0}{1}", ts.Milliseconds, "ms");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -47,6 +48,20 @@ namespace LANTorrent.Tests
             Settings.Default.BackupLocation = _temp.Dir("Backup", app.AppName);
             Settings.Default.TorrentLANLocation = _temp.Unc(_temp.Dir("LAN"));
             return app;
+        }
+
+        /// <summary>A small real program under the client's exe name, which runs until it is ended.</summary>
+        private void BuildClient()
+        {
+            string source = _temp.File("client.c", "#include <unistd.h>\nint main(void) { for (;;) pause(); }\n");
+            Process.Start("gcc", "-o \"" + Settings.Default.TorrentApplicationExePath + "\" \"" + source + "\"").WaitForExit();
+        }
+
+        private static void EndClient(IEnumerable<int> processIds)
+        {
+            foreach (int id in processIds) {
+                Process.GetProcessById(id).Kill();
+            }
         }
 
         private string SettingsFile(string name)
@@ -175,9 +190,7 @@ namespace LANTorrent.Tests
         public void TorrentClient_IsStartedAndSeenRunning()
         {
             UseClient(TorrentAppType.uTorrent);
-            // A small real program under the client's exe name, which runs until it is ended.
-            string source = _temp.File("client.c", "#include <unistd.h>\nint main(void) { for (;;) pause(); }\n");
-            Process.Start("gcc", "-o \"" + Settings.Default.TorrentApplicationExePath + "\" \"" + source + "\"").WaitForExit();
+            BuildClient();
             Assert.False(AppUtil.IsTorrentAppRunning);
 
             var started = AppUtil.StartTorrentApp();
@@ -186,9 +199,7 @@ namespace LANTorrent.Tests
                 Assert.True(AppUtil.IsTorrentAppRunning);
                 Assert.Equal(started, AppUtil.GetTorrentProcesses());
             } finally {
-                foreach (int id in started) {
-                    Process.GetProcessById(id).Kill();
-                }
+                EndClient(started);
             }
         }
 
@@ -206,6 +217,7 @@ namespace LANTorrent.Tests
         public void AutomaticBackupsAndLaunch_FollowTheSettings()
         {
             UseClient(TorrentAppType.uTorrent);
+            BuildClient();
             Settings.Default.BackupOnStartup = true;
             Settings.Default.BackupOnClose = true;
             Settings.Default.AutoBackup = true;
@@ -216,8 +228,19 @@ namespace LANTorrent.Tests
 
             Assert.False(service.Start());
             Assert.Equal(1, backups);
+            Assert.False(AppUtil.IsTorrentAppRunning);
             service.Stop();
             Assert.Equal(2, backups);
+
+            Settings.Default.BackupOnStartup = false;
+            Settings.Default.TorrentLANLocation = _temp.Unc(_temp.Dir("LAN"));
+            try {
+                Assert.True(new AutoBackupService(() => backups++).Start());
+                Assert.True(AppUtil.IsTorrentAppRunning);
+                Assert.Equal(2, backups);
+            } finally {
+                EndClient(AppUtil.GetTorrentProcesses());
+            }
         }
 
         [Fact]
