@@ -53,7 +53,7 @@ namespace System.Management
         /// </summary>
         public void Connect()
         {
-            string server = Path == null ? "." : Path.Text.TrimStart('\\').Split('\\')[0];
+            string server = Path.Text.TrimStart('\\').Split('\\')[0];
             if (server != "." && !server.Equals("localhost", StringComparison.OrdinalIgnoreCase)
                 && !server.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase)) {
                 throw new ManagementException("The RPC server is unavailable: " + server);
