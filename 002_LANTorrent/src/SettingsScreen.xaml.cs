@@ -93,10 +93,12 @@ namespace LANTorrent
             SetupAppPath();
             SetupTorrentLANLocation();
             SetupBackupLocation();
+            // Must run before SetupBackupInterval: it ticks chkAutoBackup, which
+            // SetupBackupInterval reads.
+            SetupBackupOptions();
             SetupBackupInterval();
             SetupStartup();
             SetupNumberOfBackupsToStore();
-            SetupBackupOptions();
             // Only defaults that went through SettingsHaveChanged (an exe path found on disk) set
             // this flag. The backup location and interval defaults do not, so they are written
             // only alongside another change or on Save.
@@ -299,6 +301,7 @@ namespace LANTorrent
 
         private void SetupBackupOptions()
         {
+            chkAutoBackup.IsChecked = Settings.Default.AutoBackup;
             chkBackupOnStartup.IsChecked = Settings.Default.BackupOnStartup;
             chkBackupOnClose.IsChecked = Settings.Default.BackupOnClose;
         }
