@@ -149,9 +149,6 @@ namespace System.Management
 
     public class ManagementClass : ManagementObject
     {
-        /// <summary>What the restore-point service was asked, in order.</summary>
-        private static readonly List<ManagementBaseObject> RestorePoints = new List<ManagementBaseObject>();
-
         private readonly ManagementScope _scope;
         private readonly string _className;
 
@@ -175,9 +172,6 @@ namespace System.Management
         public ManagementBaseObject InvokeMethod(string methodName, ManagementBaseObject inParameters, object options) {
             CheckMethod(methodName);
             _scope.Connect();
-            lock (RestorePoints) {
-                RestorePoints.Add(inParameters);
-            }
             return new ManagementBaseObject(Property("ReturnValue", 0));
         }
 

@@ -49,12 +49,6 @@ namespace Xceed.Wpf.Toolkit
             }
         }
 
-        /// <summary>Leaving the box puts back the value that any text which is no number replaced.</summary>
-        protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e) {
-            base.OnLostKeyboardFocus(e);
-            Text = Value == null ? string.Empty : Value.ToString();
-        }
-
         protected override void OnPreviewKeyDown(KeyEventArgs e) {
             if (e.Key == Key.Up || e.Key == Key.Down) {
                 Value = Value.GetValueOrDefault() + (e.Key == Key.Up ? 1 : -1);
