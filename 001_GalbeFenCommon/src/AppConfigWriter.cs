@@ -36,25 +36,23 @@ namespace GalbeFen.Common
         /// <param name="key">App.config section key to update.</param>
         /// <param name="value">Value to set for the setting.</param>
         public static void SetValue(string key, string value) {
-            try {
-                // ConfigurationUserLevel.None opens the config file beside the executable, not a
-                // per-user file, so writing may need rights to that folder.
-                Configuration appConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            // ConfigurationUserLevel.None opens the config file beside the executable, not a
+            // per-user file, so writing may need rights to that folder.
+            Configuration appConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 
-                // remove the entry before adding it back in
-                appConfig.AppSettings.Settings.Remove(key);
-                // Add on an existing key would merge the values with a comma, so the earlier
-                // Remove is what makes this a replace; Remove on a missing key does nothing.
-                appConfig.AppSettings.Settings.Add(key, value);
-           
-                // Modified saves only the changed settings instead of rewriting every section.
-                appConfig.Save(ConfigurationSaveMode.Modified);
-                appConfig = null;
+            // remove the entry before adding it back in
+            appConfig.AppSettings.Settings.Remove(key);
+            // Add on an existing key would merge the values with a comma, so the earlier
+            // Remove is what makes this a replace; Remove on a missing key does nothing.
+            appConfig.AppSettings.Settings.Add(key, value);
 
-                // Any failure to open or save is swallowed, so a caller cannot tell whether the
-                // value was written.
-                Refresh();
-            } catch (Exception) { }
+            // Modified saves only the changed settings instead of rewriting every section.
+            appConfig.Save(ConfigurationSaveMode.Modified);
+            appConfig = null;
+
+            // A failure to open or save throws to the caller, so the value is never taken as
+            // written when it was not.
+            Refresh();
         }
 
         /// <summary>

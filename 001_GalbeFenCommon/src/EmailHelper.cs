@@ -73,10 +73,10 @@ namespace GalbeFen.Common
                 client.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
                 client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
                 // SendAsync returns before the message is sent, so delivery failures never reach
-                // this catch. The Dispose below runs while that send may still be in progress.
+                // this catch; the message and the client are released once the send has finished.
+                client.SendCompleted += (sender, e) => { msg.Dispose(); client.Dispose(); };
                 client.SendAsync(msg, userState);
-            } catch { }
-            msg.Dispose();
+            } catch { msg.Dispose(); }
         }
     }
 }

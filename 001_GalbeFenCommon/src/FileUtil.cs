@@ -113,9 +113,9 @@ namespace GalbeFen.Common
             // "Everyone" is resolved by name, so it depends on the system language.
             FileSystemAccessRule accessRule = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow);
 
-            // Reading All sections, which includes the audit rules, needs the security privilege,
-            // otherwise this throws.
-            FileSecurity fs = new FileSecurity(filePath, AccessControlSections.All);
+            // Only the access rules are read and written back: the audit rules would need the
+            // security privilege, which a normal user does not hold.
+            FileSecurity fs = new FileSecurity(filePath, AccessControlSections.Access);
             // SetAccessRule replaces any existing allow rule for Everyone instead of adding a
             // second one.
             fs.SetAccessRule(accessRule);
@@ -232,7 +232,7 @@ namespace GalbeFen.Common
 
                 // if the destination file exists and is read-only, temporarily remove the read-only flag
                 // that way copy will work. the flag will be reset when it is done
-                if (File.Exists(temp) && IsReadOnly(temp)) {
+                if (overwrite && File.Exists(temp) && IsReadOnly(temp)) {
                     fileReadOnlyFlagTouched = true;
                     RemoveReadOnlyAttribute(temp);
                 }
@@ -294,7 +294,7 @@ namespace GalbeFen.Common
 
                     // if the destination file exists and is read-only, temporarily remove the read-only flag
                     // that way copy will work. the flag will be reset when it is done
-                    if (File.Exists(temp) && IsReadOnly(temp)) {
+                    if (overwrite && File.Exists(temp) && IsReadOnly(temp)) {
                         fileReadOnlyFlagTouched = true;
                         RemoveReadOnlyAttribute(temp);
                     }
@@ -334,7 +334,8 @@ namespace GalbeFen.Common
                 if (isUNCDrive) {
                     // determine if the drive is accessible - can't test connection via the server name because
                     // it might be using the mapped drive path, so the only way is to attempt to write to a file
-                    string testFile = Path.Combine(uncPath, "1.txt");
+                    // whose name is new, so that no file already in the share is overwritten
+                    string testFile = Path.Combine(uncPath, Guid.NewGuid().ToString("N") + ".txt");
                     try {
                         // The only sure check is to actually write a file, because a reachable
                         // server name does not prove the share is writable.

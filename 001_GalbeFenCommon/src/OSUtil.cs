@@ -87,9 +87,8 @@ namespace GalbeFen.Common
                             }
                             break;
                         case 6:
-                            // This switch uses MajorRevision, the upper 16 bits of Revision, not
-                            // the minor version.
-                            switch (Environment.OSVersion.Version.MajorRevision)
+                            // 6.0 is Vista, 6.1 is Windows 7.
+                            switch (Environment.OSVersion.Version.Minor)
                             {
                                 case 0:
                                     switch (Environment.OSVersion.Version.Minor)
@@ -205,6 +204,8 @@ namespace GalbeFen.Common
                     returnVal = s.ToString();
                 }
 
+                key.Close();
+                localKey.Close();
                 key = null;
                 s = null;
 
@@ -220,8 +221,11 @@ namespace GalbeFen.Common
                 foreach (ManagementObject mo in moc) {
                     // Only the first processor is read; a null property value throws.
                     returnVal = mo.Properties["processorID"].Value.ToString();
+                    mo.Dispose();
                     break;
                 }
+                moc.Dispose();
+                mc.Dispose();
                 return returnVal;
             }
         }
@@ -235,8 +239,11 @@ namespace GalbeFen.Common
                 ManagementObjectCollection moc = mc.GetInstances();
                 foreach (ManagementObject mo in moc) {
                     uuid = mo.Properties["UUID"].Value.ToString();
+                    mo.Dispose();
                     break;
                 }
+                moc.Dispose();
+                mc.Dispose();
                 return uuid;
             }
         }

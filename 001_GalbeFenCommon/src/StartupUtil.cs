@@ -11,7 +11,7 @@ namespace GalbeFen.Common
 
         private static RegistryKey RunRegistryKey {
             get {
-                // Opened writable, and each access opens a new handle that is never closed.
+                // Opened writable; each access opens a new handle, which the caller disposes.
                 return Registry.CurrentUser.OpenSubKey(KEY_STARTUP, true);
             }
         }
@@ -19,8 +19,10 @@ namespace GalbeFen.Common
         public static bool IsSetToRunOnStartup(string applicationName) {
             bool returnVal = false;
             // Throws if the Run key does not exist, because the getter then returns null.
-            object appIsSetToRun = RunRegistryKey.GetValue(applicationName);
-            returnVal = appIsSetToRun != null;
+            using (RegistryKey runKey = RunRegistryKey) {
+                object appIsSetToRun = runKey.GetValue(applicationName);
+                returnVal = appIsSetToRun != null;
+            }
             return returnVal;
         }
 
@@ -33,7 +35,9 @@ namespace GalbeFen.Common
         /// <param name="executablePath"></param>
         public static void SetApplicationToRunOnStartup(string applicationName, string executablePath) {
             // Values containing spaces must be quoted by the caller so Windows can start them.
-            RunRegistryKey.SetValue(applicationName, executablePath);
+            using (RegistryKey runKey = RunRegistryKey) {
+                runKey.SetValue(applicationName, executablePath);
+            }
         }
 
         /// <summary>
@@ -42,7 +46,9 @@ namespace GalbeFen.Common
         /// <param name="applicationName"></param>
         public static void ClearApplicationRunOnStartup(string applicationName) {
             // Throws ArgumentException if the value does not exist.
-            RunRegistryKey.DeleteValue(applicationName);
+            using (RegistryKey runKey = RunRegistryKey) {
+                runKey.DeleteValue(applicationName);
+            }
         }
     }
 }

@@ -21,9 +21,12 @@ namespace GalbeFen.Common
             SelectQuery q = new SelectQuery(query);
             ManagementObjectSearcher mos = new ManagementObjectSearcher(manScope, q);
 
-            foreach (ManagementObject m in mos.Get()) {
+            ManagementObjectCollection moc = mos.Get();
+            foreach (ManagementObject m in moc) {
                 hardDrives.Add(new MappedLogicaDisk(m));
             }
+            moc.Dispose();
+            mos.Dispose();
             return hardDrives;
         }
 

@@ -115,6 +115,9 @@ namespace System.Management
             }
             return value;
         }
+
+        /// <summary>Nothing of WMI is held here, so there is nothing to release.</summary>
+        public void Dispose() { }
     }
 
     public class ManagementObject : ManagementBaseObject
@@ -129,6 +132,8 @@ namespace System.Management
         internal ManagementObjectCollection(List<ManagementObject> items) { _items = items; }
 
         public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
+
+        public void Dispose() { }
     }
 
     public class ManagementObjectSearcher
@@ -145,6 +150,8 @@ namespace System.Management
             _scope.Connect();
             return new ManagementObjectCollection(Instances.Of(_query.ClassName));
         }
+
+        public void Dispose() { }
     }
 
     public class ManagementClass : ManagementObject

@@ -28,6 +28,10 @@ namespace LANTorrent.Tests
 
                 Assert.Equal(new[] { "42", "True", "second", null, "-1", "-1", "False" }, read);
                 Assert.Contains("<add key=\"Name\" value=\"second\" />", File.ReadAllText(config));
+                // A config that cannot be saved, here as a file stands where its folder would be,
+                // is an error to the caller.
+                string blocked = Path.Combine(temp.File("blocked"), "app.config");
+                Assert.Throws<IOException>(() => NewDomain.Run(SetThenReadAppSettings, blocked));
             }
         }
 
@@ -188,11 +192,13 @@ namespace LANTorrent.Tests
         {
             using (var temp = new TempFolder()) {
                 string share = temp.Unc(temp.Dir("share"));
+                string mine = temp.File("share/1.txt", "mine");
 
                 Assert.Equal(@"W:\Catalog", FileUtil.GetUNCPath(@"W:\Catalog"));
                 Assert.Equal(share, FileUtil.GetUNCPath(share));
                 Assert.True(FileUtil.UNCDriveIsOnline(share));
-                Assert.Empty(Directory.GetFiles(Path.Combine(temp.Root, "share")));
+                Assert.Equal(new[] { mine }, Directory.GetFiles(Path.Combine(temp.Root, "share")));
+                Assert.Equal("mine", File.ReadAllText(mine));
                 Assert.False(FileUtil.UNCDriveIsOnline(temp.Unc(Path.Combine(temp.Root, "offline"))));
             }
         }
