@@ -112,6 +112,18 @@ namespace LANTorrent
             }
         }
 
+        /// <summary>
+        /// Closing while the window waits for the client to exit, by Cancel or otherwise, stops
+        /// the wait, so no backup starts after the window has closed.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (_timer != null)
+            {
+                _timer.Stop();
+            }
+        }
+
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             Close();

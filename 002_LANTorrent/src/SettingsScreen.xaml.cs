@@ -216,9 +216,9 @@ namespace LANTorrent
             {
                 SetupSaveImage();
             }
-            // When no exe was found, torrentApplication still holds the last path tried, under
-            // Program Files.
-            txtAppPath.Text = torrentApplication;
+            // Shows the stored exe path, which stays empty when no exe was found, so Save stays
+            // disabled until one is picked.
+            txtAppPath.Text = Settings.Default.TorrentApplicationExePath;
             txtAppSettingsPath.Text = folderLocation;
         }
 

@@ -70,10 +70,13 @@ namespace LANTorrent.Classes.TorrentClients
 
             folderTo = Path.Combine(folderTo, AppFolderName);
             folderToLocal = Path.Combine(folderToLocal, AppFolderName);
+            // Each delete has its own try, so a roaming folder that does not exist still lets the
+            // local folder be cleared.
             try {
-                // Both deletes share one try. If the first throws, for example because the roaming
-                // folder does not exist, the local folder is not deleted.
                 Directory.Delete(folderTo, true);
+            }
+            catch { }
+            try {
                 Directory.Delete(folderToLocal, true);
             }
             catch { }
