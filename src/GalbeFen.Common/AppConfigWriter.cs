@@ -95,7 +95,7 @@ namespace GalbeFen.Common
             string tempAppSetting = ConfigurationManager.AppSettings.Get(key);
             // Only a case-insensitive "true" gives true; a missing key, "1" or "yes" all give
             // false.
-            returnVal = (tempAppSetting != null && tempAppSetting.ToLower() == "true" ? true : false);
+            returnVal = (tempAppSetting != null && tempAppSetting.ToLower() == "true");
             return returnVal;
         }
     }

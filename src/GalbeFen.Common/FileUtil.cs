@@ -225,34 +225,34 @@ namespace GalbeFen.Common
             // Get the files in the directory and copy them to the new location.
             bool fileReadOnlyFlagTouched = false;
             FileInfo[] files = dir.GetFiles();
-            string temp = null;
+            string destFilePath = null;
             foreach (FileInfo file in files) {
                 fileReadOnlyFlagTouched = false;
-                temp = Path.Combine(destDirName, file.Name);
+                destFilePath = Path.Combine(destDirName, file.Name);
 
                 // if the destination file exists and is read-only, temporarily remove the read-only flag
                 // that way copy will work. the flag will be reset when it is done
-                if (overwrite && File.Exists(temp) && IsReadOnly(temp)) {
+                if (overwrite && File.Exists(destFilePath) && IsReadOnly(destFilePath)) {
                     fileReadOnlyFlagTouched = true;
-                    RemoveReadOnlyAttribute(temp);
+                    RemoveReadOnlyAttribute(destFilePath);
                 }
 
-                file.CopyTo(temp, overwrite);
+                file.CopyTo(destFilePath, overwrite);
 
                 if (fileReadOnlyFlagTouched) {
                     // Puts back the read-only flag that was cleared before the copy.
-                    SetReadOnlyAttribute(temp);
+                    SetReadOnlyAttribute(destFilePath);
                 }
             }
 
             // If copying subdirectories, copy them and their contents to new location. 
-            string temp2 = null;
+            string destSubDirPath = null;
             if (copySubDirs) {
                 foreach (DirectoryInfo subdir in dirs) {
-                    temp2 = Path.Combine(destDirName, subdir.Name);
+                    destSubDirPath = Path.Combine(destDirName, subdir.Name);
                     // Each subfolder is copied into a folder of the same name under the
                     // destination.
-                    DirectoryCopy(subdir.FullName, temp2, copySubDirs, overwrite);
+                    DirectoryCopy(subdir.FullName, destSubDirPath, copySubDirs, overwrite);
                 }
             }
         }
@@ -284,35 +284,35 @@ namespace GalbeFen.Common
             // Get the files in the directory and copy them to the new location.
             bool fileReadOnlyFlagTouched = false;
             FileInfo[] files = dir.GetFiles();
-            string temp = null;
+            string destFilePath = null;
             foreach (FileInfo file in files) {
                 // Names are matched exactly and case-sensitively against the file name only, at
                 // every level of the recursion; a null list throws.
                 if (!filesToExclude.Contains(file.Name)) {
                     fileReadOnlyFlagTouched = false;
-                    temp = Path.Combine(destDirName, file.Name);
+                    destFilePath = Path.Combine(destDirName, file.Name);
 
                     // if the destination file exists and is read-only, temporarily remove the read-only flag
                     // that way copy will work. the flag will be reset when it is done
-                    if (overwrite && File.Exists(temp) && IsReadOnly(temp)) {
+                    if (overwrite && File.Exists(destFilePath) && IsReadOnly(destFilePath)) {
                         fileReadOnlyFlagTouched = true;
-                        RemoveReadOnlyAttribute(temp);
+                        RemoveReadOnlyAttribute(destFilePath);
                     }
 
-                    file.CopyTo(temp, overwrite);
+                    file.CopyTo(destFilePath, overwrite);
 
                     if (fileReadOnlyFlagTouched) {
-                        SetReadOnlyAttribute(temp);
+                        SetReadOnlyAttribute(destFilePath);
                     }
                 }
             }
 
             // If copying subdirectories, copy them and their contents to new location. 
-            string temp2 = null;
+            string destSubDirPath = null;
             if (copySubDirs) {
                 foreach (DirectoryInfo subdir in dirs) {
-                    temp2 = Path.Combine(destDirName, subdir.Name);
-                    DirectoryCopy(subdir.FullName, temp2, copySubDirs, filesToExclude, overwrite);
+                    destSubDirPath = Path.Combine(destDirName, subdir.Name);
+                    DirectoryCopy(subdir.FullName, destSubDirPath, copySubDirs, filesToExclude, overwrite);
                 }
             }
         }
@@ -378,9 +378,7 @@ namespace GalbeFen.Common
 
             if ((fi.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
             {
-                // Subtracting 1 clears ReadOnly only because the check above proves the bit is
-                // set.
-                fi.Attributes = fi.Attributes - 1;
+                fi.Attributes = fi.Attributes & ~FileAttributes.ReadOnly;
             }
         }
 
@@ -403,8 +401,7 @@ namespace GalbeFen.Common
         public static void RemoveHiddenAttribute(string filePath) {
             FileInfo fi = new FileInfo(filePath);
             if ((fi.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) {
-                // Subtracting 2 clears Hidden only because that bit was just checked to be set.
-                fi.Attributes = fi.Attributes - 2;
+                fi.Attributes = fi.Attributes & ~FileAttributes.Hidden;
             }
         }
         

@@ -140,7 +140,7 @@ namespace GalbeFen.Common
             string programFilePath = null;
 
             // On a 64-bit OS with check64Bit true, this returns the x86 folder.
-            if (Is64Bit && check64Bit != false) {
+            if (Is64Bit && check64Bit) {
                 programFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
             } else {
                 programFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
@@ -167,8 +167,8 @@ namespace GalbeFen.Common
 
         public static string AllUsersProfile {
             get {
-                string programDataPath = Environment.GetEnvironmentVariable("AllUsersProfile"); 
-                return programDataPath;
+                string allUsersProfilePath = Environment.GetEnvironmentVariable("AllUsersProfile"); 
+                return allUsersProfilePath;
             }
         }
 

@@ -84,7 +84,7 @@ namespace GalbeFen.Common
             } catch (ManagementException err) {
                 // A failed connection is only written to the console, so the caller gets an
                 // unconnected scope and the failure shows up on its first query.
-                Console.WriteLine("An Error Occurred: " + err.Message.ToString());
+                Console.WriteLine("An Error Occurred: " + err.Message);
             }
 
             return manScope;
