@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
+using LANTorrent.Classes;
 using LANTorrent.Helpers;
 
 namespace LANTorrent
@@ -44,7 +45,7 @@ namespace LANTorrent
 
         private void lblGalbeFen_DoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Process.Start("http://www.vendor-site.example");
+            Process.Start(Constants.URL_GalbeFen);
         }
     }
 }

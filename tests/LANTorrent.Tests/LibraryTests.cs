@@ -22,7 +22,7 @@ namespace LANTorrent.Tests
         {
             using (var temp = new TempFolder()) {
                 // Mono reads the config once per application domain (its RefreshSection does
-                // nothing), so the job runs in a new domain with a config of its own, writes first.
+                // nothing), so the test runs in a new domain with a config of its own, writes first.
                 string config = temp.File("app.config", "<configuration />");
                 var read = (string[])NewDomain.Run(SetThenReadAppSettings, config);
 
