@@ -91,15 +91,7 @@ namespace GalbeFen.Common
                             switch (Environment.OSVersion.Version.Minor)
                             {
                                 case 0:
-                                    switch (Environment.OSVersion.Version.Minor)
-                                    {
-                                        case 0:
-                                            os = OSVersion.WindowsVista;
-                                            break;
-                                        case 1:
-                                            os = OSVersion.Windows2008;
-                                            break;
-                                    }
+                                    os = OSVersion.WindowsVista;
                                     break;
                                 case 1:
                                     os = OSVersion.Windows7;
